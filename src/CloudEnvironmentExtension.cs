@@ -1,0 +1,6 @@
+namespace Unity.Licensing.Platform;
+
+public static class CloudEnvironmentExtension
+{
+    public const string China = "china";
+}

@@ -1,0 +1,7 @@
+namespace Unity.Licensing.Platform;
+
+public interface IRunningOptions
+{
+    bool DisableFileWatcher { get; }
+    CloudEnvironmentInfo CurrentEnvironmentInfo { get; }
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace Unity.Licensing.Platform;
+
+public interface ISystemDateTimeProvider
+{
+    public DateTime UtcNow();
+}

@@ -1,0 +1,18 @@
+using System.Net.NetworkInformation;
+using System.Runtime.Versioning;
+using Unity.Licensing.Platform.MacOS.CoreWLAN;
+using Unity.Licensing.Platform.MacOS;
+
+namespace Unity.Licensing.Platform.MacOS;
+
+[SupportedOSPlatform("MacOS")]
+public class MacOsCoreWlanService : IMacOsCoreWlanService
+{
+    public string? GetMacAddress()
+    {
+        using var loader = FrameworkLoaderFactory.LinkCoreWlan();
+
+        var client = new CWWiFiClient();
+        return client.Interface?.HardwareAddress;
+    }
+}
