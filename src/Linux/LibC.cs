@@ -14,6 +14,26 @@ internal static class LibC
 }
 
 /// <summary>
+/// Linux's struct utsname, filled by LibC.uname()
+/// </summary>
+[StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
+internal struct UtsName
+{
+    [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 65)]
+    public string sysname;
+    [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 65)]
+    public string nodename;
+    [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 65)]
+    public string release;
+    [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 65)]
+    public string version;
+    [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 65)]
+    public string machine;
+    [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 65)]
+    public string domainname;
+}
+
+/// <summary>
 /// Parameters for LibC.sysconf()
 /// https://github.com/bminor/musl/blob/master/include/unistd.h
 /// https://github.com/dotnet/runtime/blob/main/src/libraries/Common/src/Interop/Unix/System.Native/Interop.SysConf.cs

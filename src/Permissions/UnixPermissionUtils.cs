@@ -7,7 +7,7 @@ namespace Unity.Licensing.Platform.Permissions;
 [SupportedOSPlatform("MacOS")]
 public static class UnixPermissionUtils
 {
-    public static void SetPermission(string path, UnixFileMode fileMode, UnixFileMode folderMode, bool doRecursiveCheck)
+    public static void SetPermission(string path, UnixFileMode fileMode, UnixFileMode folderMode, bool doRecursiveCheck = false)
     {
         if (!CheckPermissionInternal(path, fileMode, folderMode, doRecursiveCheck))
             File.SetUnixFileMode(path, fileMode);
