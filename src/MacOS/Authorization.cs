@@ -108,7 +108,7 @@ public sealed partial class Authorization : IDisposable
         if (value != null)
         {
             item.value = Marshal.StringToHGlobalAuto(value);
-            item.valueLen = value.Length;
+            item.valueLen = System.Text.Encoding.UTF8.GetByteCount(value);
         }
     }
 }

@@ -10,7 +10,7 @@ public static class UnixPermissionUtils
     public static void SetPermission(string path, UnixFileMode fileMode, UnixFileMode folderMode, bool doRecursiveCheck = false)
     {
         if (!CheckPermissionInternal(path, fileMode, folderMode, doRecursiveCheck))
-            File.SetUnixFileMode(path, fileMode);
+            File.SetUnixFileMode(path, File.Exists(path) ? fileMode : folderMode);
     }
 
     public static bool CheckPermissionInternal(string path, UnixFileMode fileMode, UnixFileMode folderMode, bool doRecursiveCheck)

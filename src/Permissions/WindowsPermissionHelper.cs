@@ -90,7 +90,7 @@ public class WindowsPermissionHelper : IPermissionHelper
         var dInfo = new DirectoryInfo(directoryPath);
         var dSecurity = dInfo.GetAccessControl();
         var inheritanceFlags = applyRecursively ? InheritanceFlags.ObjectInherit | InheritanceFlags.ContainerInherit : InheritanceFlags.None;
-        var propagationFlags = applyRecursively ? PropagationFlags.None : PropagationFlags.NoPropagateInherit;
+        var propagationFlags = PropagationFlags.None;
 
         foreach (var account in accounts)
         {

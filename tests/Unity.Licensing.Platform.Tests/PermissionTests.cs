@@ -48,6 +48,17 @@ public class PermissionTests : TemporaryFolder
     }
 
     [Fact]
+    public void UnixSetPermission_GivesAFolderTheFolderMode()
+    {
+        var folder = PathTo("folder");
+        Directory.CreateDirectory(folder);
+
+        UnixPermissionUtils.SetPermission(folder, (UnixFileMode)0b110_110_110, k_AllRights);
+
+        Assert.Equal(k_AllRights, File.GetUnixFileMode(folder));
+    }
+
+    [Fact]
     public void UnauthorizedOnAnExistingFolder_AsksForElevatedPermission_AndGivesItsResult()
     {
         var helper = new FakeHelper { Unauthorized = 1, Elevated = Result.Fail(PermissionService.ErrorUserCancelled) };
