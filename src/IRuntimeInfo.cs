@@ -4,7 +4,7 @@ namespace Unity.Licensing.Platform;
 
 public interface IRuntimeInfo
 {
-        [SupportedOSPlatformGuard("Windows")]
+    [SupportedOSPlatformGuard("Windows")]
     bool IsWindows { get; }
 
     [SupportedOSPlatformGuard("MacOS")]

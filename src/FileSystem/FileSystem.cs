@@ -243,10 +243,10 @@ namespace Unity.Licensing.Platform.FileSystem
             }
         }
         
-        public IFileProvider GetFileProvider(string root, ExclusionFilters filers = ExclusionFilters.Sensitive)
+        public IFileProvider GetFileProvider(string root, ExclusionFilters filters = ExclusionFilters.Sensitive)
         {
             
-            return new PhysicalFileProvider(root, filers);
+            return new PhysicalFileProvider(root, filters);
         }
     }
 }

@@ -194,9 +194,9 @@ namespace Unity.Licensing.Platform.FileSystem;
         /// Build a file provider for the root folder
         /// </summary>
         /// <param name="root">Folder path</param>
-        /// <param name="filers">(Optional) Folder filters</param>
+        /// <param name="filters">(Optional) Folder filters</param>
         /// <returns>An IFileProvider instance for the folder path provided</returns>
-        IFileProvider GetFileProvider(string root, ExclusionFilters filers = ExclusionFilters.Sensitive);
+        IFileProvider GetFileProvider(string root, ExclusionFilters filters = ExclusionFilters.Sensitive);
 
         public static void ApplyActionToAllDirAndFiles(string path, Action<string> action)
         {
