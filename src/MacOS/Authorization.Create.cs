@@ -55,11 +55,11 @@ public sealed partial class Authorization
         if (items.Count == 0)
             return set;
 
-        set.ptrToAuthorization = (AuthorizationItem*)Marshal.AllocHGlobal(sizeof(AuthorizationItem) * items.Count);
+        set.items = (AuthorizationItem*)Marshal.AllocHGlobal(sizeof(AuthorizationItem) * items.Count);
         for (; set.count < items.Count; set.count++)
         {
-            set.ptrToAuthorization[set.count] = new AuthorizationItem();
-            EncodeString(ref set.ptrToAuthorization[set.count], items[set.count].Key, items[set.count].Value);
+            set.items[set.count] = new AuthorizationItem();
+            EncodeString(ref set.items[set.count], items[set.count].Key, items[set.count].Value);
         }
 
         return set;

@@ -36,23 +36,23 @@ internal struct AuthorizationItem
 internal unsafe struct AuthorizationItemSet
 {
     public int count;
-    public AuthorizationItem* ptrToAuthorization;
+    public AuthorizationItem* items;
 
     public AuthorizationItemSet()
     {
         count = 0;
-        ptrToAuthorization = null;
+        items = null;
     }
 
     public void dtor()
     {
-        if ((IntPtr)ptrToAuthorization == IntPtr.Zero)
+        if (items == null)
             return;
 
         for (var i = 0; i < count; i++)
-            ptrToAuthorization[i].dtor();
+            items[i].dtor();
         
-        Marshal.FreeHGlobal((IntPtr)ptrToAuthorization);
+        Marshal.FreeHGlobal((IntPtr)items);
     }
 
 }
@@ -67,16 +67,16 @@ public sealed partial class Authorization : IDisposable
     
     public AuthorizationStatus ExecuteWithPrivileges(string pathToTool, AuthorizationFlags flags, string[] args, ref IntPtr pipe)
     {
-        var betterArgs = args;
-        if (betterArgs is not null)
+        var nullTerminatedArgs = args;
+        if (nullTerminatedArgs is not null)
         {
-            if (betterArgs.Length == 0)
-                betterArgs = new string[]{ null! };
-            else if (betterArgs[^1] != null)
+            if (nullTerminatedArgs.Length == 0)
+                nullTerminatedArgs = new string[]{ null! };
+            else if (nullTerminatedArgs[^1] != null)
             {
-                var temp = new string[betterArgs.Length + 1];
-                betterArgs.CopyTo(temp, 0);
-                betterArgs = temp;
+                var temp = new string[nullTerminatedArgs.Length + 1];
+                nullTerminatedArgs.CopyTo(temp, 0);
+                nullTerminatedArgs = temp;
             }
         }
         
@@ -84,7 +84,7 @@ public sealed partial class Authorization : IDisposable
             Handle,
             pathToTool,
             flags,
-            betterArgs,
+            nullTerminatedArgs,
             ref pipe);
     }
     

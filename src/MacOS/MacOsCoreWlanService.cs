@@ -1,7 +1,6 @@
 using System.Net.NetworkInformation;
 using System.Runtime.Versioning;
 using Unity.Licensing.Platform.MacOS.CoreWLAN;
-using Unity.Licensing.Platform.MacOS;
 
 namespace Unity.Licensing.Platform.MacOS;
 

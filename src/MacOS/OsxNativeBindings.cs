@@ -7,10 +7,10 @@ namespace Unity.Licensing.Platform.MacOS;
 [SupportedOSPlatform("MacOS")]
 public static class OsxNativeBindings
 {
-    public static int CreateLicenseDirectory(string str)
+    public static int CreateLicenseDirectory(string directoryPath)
     {
         var mkdirBin = "/bin/mkdir";
-        var arguments = new [] { "-m", "777", "-p", str };
+        var arguments = new [] { "-m", "777", "-p", directoryPath };
 
         return ExecuteWithPrivilege(mkdirBin, arguments);
     }
