@@ -43,9 +43,7 @@ namespace Unity.Licensing.Platform.SystemInfo
             get
             {
                 using (var hDevice = NativeMethods.CreateFile(
-# pragma warning disable CS0618
-                    path: @"\\.\" + System.Environment.SystemDirectory.Split(@":"[0]).FirstOrDefault() + ":",
-# pragma warning restore CS0618
+                    path: @"\\.\" + Environment.SystemDirectory.Split(':').FirstOrDefault() + ":",
                     dwDesiredAccess: 0,
                     dwShareMode: EFileShare.Read | EFileShare.Write,
                     lpSecurityAttributes: IntPtr.Zero,
@@ -87,17 +85,17 @@ namespace Unity.Licensing.Platform.SystemInfo
 
                     try
                     {
-                        var structRawDeviceProperties =
+                        var rawDevicePropertiesOffset =
                             Marshal.OffsetOf(typeof(STORAGE_DEVICE_DESCRIPTOR), "RawDeviceProperties");
-                        var indexStartofSerialNumberOffset =
+                        var serialNumberIndex =
                             structForSerialNumberInfo.SerialNumberOffset -
-                            structRawDeviceProperties;
+                            rawDevicePropertiesOffset;
                         System.Text.StringBuilder serialnumber = new();
 
-                        while (structForSerialNumberInfo.RawDeviceProperties[indexStartofSerialNumberOffset] != 0)
+                        while (structForSerialNumberInfo.RawDeviceProperties[serialNumberIndex] != 0)
                         {
                             serialnumber.Append(
-                                (char)structForSerialNumberInfo.RawDeviceProperties[indexStartofSerialNumberOffset++]);
+                                (char)structForSerialNumberInfo.RawDeviceProperties[serialNumberIndex++]);
                         }
 
                         return serialnumber.ToString();
@@ -329,8 +327,7 @@ namespace Unity.Licensing.Platform.SystemInfo
                                     continue;
 
                                 // Add "PermanentAddress"
-                                if (queryObj["PermanentAddress"] is string mac && mac is not null &&
-                                    !string.IsNullOrEmpty(mac))
+                                if (queryObj["PermanentAddress"] is string mac && !string.IsNullOrEmpty(mac))
                                 {
                                     string current = InsertColonEveryTwoChars(mac.ToLower(CultureInfo.InvariantCulture));
                                     if (addresses.Add(current))
@@ -338,8 +335,7 @@ namespace Unity.Licensing.Platform.SystemInfo
                                 }
 
                                 //Insert NetworkAddresses in MSFT_NetAdapter
-                                if (queryObj["NetworkAddresses"] is string[] networkAddresses &&
-                                    networkAddresses is not null && networkAddresses.Length > 0 &&
+                                if (queryObj["NetworkAddresses"] is string[] networkAddresses && networkAddresses.Length > 0 &&
                                     !string.IsNullOrEmpty(networkAddresses[0]))
                                 {
                                     string current = InsertColonEveryTwoChars(networkAddresses[0].ToLower(CultureInfo.InvariantCulture));
